@@ -43,12 +43,12 @@ namespace MPbinary
 				byte[] check_buf = new byte[0x40];
 				System.IO.FileStream checkbin = System.IO.File.Open(dlg.FileName, FileMode.Open);
 				// Only the first 16 of the 0x40 bytes read are compared. The file is accepted when
-				// the differences sum to zero.
+				// every one of them matches.
 				checkbin.Read(check_buf, 0, 0x40);
 				checkbin.Close();
 				for (i = 0; i < 16; i++)
 				{
-					csum += ota_header[i] - check_buf[i];
+					csum |= ota_header[i] ^ check_buf[i];
 				}
 				if(csum == 0)
 				{
@@ -85,7 +85,7 @@ namespace MPbinary
 				fs.Close();
 				for (i = 0; i < 6; i++)
 				{
-					csum += sig[i] - buf[i];
+					csum |= sig[i] ^ buf[i];
 				}
 				if (csum == 0)
 				{
@@ -121,7 +121,7 @@ namespace MPbinary
 			try
 			{
 				fileStream = System.IO.File.Open(normalFileName.Text, System.IO.FileMode.Open);
-				saveFile = System.IO.File.Open(saveFileName.Text, System.IO.FileMode.Create);
+				saveFile = System.IO.File.Open(saveFileName.Text, System.IO.FileMode.OpenOrCreate);
 			}
 			catch
 			{
@@ -135,6 +135,11 @@ namespace MPbinary
 			}
 			catch
 			{
+				if (otaFileName.Text != "")
+				{
+					MessageBox.Show("file name invalid");
+					ret = false;
+				}
 			}
 
 
@@ -175,7 +180,15 @@ namespace MPbinary
 			}
 			catch
 			{
-				OTA_offset = System.Convert.ToInt32(offsetOTA.Text, 16);
+				try
+				{
+					OTA_offset = System.Convert.ToInt32(offsetOTA.Text, 16);
+				}
+				catch
+				{
+					MessageBox.Show("offset invalid");
+					ret = false;
+				}
 			}
 				
 			if (ret == true)
@@ -260,6 +273,7 @@ namespace MPbinary
 					saveBuffer[image1_len + 15] = 0x31;
 				}
 
+				saveFile.SetLength(saveLength);
 				saveFile.Write(saveBuffer, 0, (int)saveLength);
 				saveFile.Close();
 				fileStream.Close();
@@ -268,16 +282,26 @@ namespace MPbinary
 
 				MessageBox.Show("Done");
 			}
+			else
+			{
+				if (fileStream != null)
+					fileStream.Close();
+				if (saveFile != null)
+					saveFile.Close();
+				if (fileOTA != null)
+					fileOTA.Close();
+			}
 		}
 
 		private void OnActivated(object sender, EventArgs e)
 		{
+			XmlReader reader = null;
 			try
 			{
 				string settingPath = "setting.xml";
 				XmlReaderSettings settings = new XmlReaderSettings();
 				settings.IgnoreWhitespace = true;
-				XmlReader reader = XmlReader.Create(settingPath, settings);
+				reader = XmlReader.Create(settingPath, settings);
 
 				// Elements are read strictly in the order OnClosed writes them. The first missing
 				// or unparsable entry stops the rest, and the values already applied stay.
@@ -312,6 +336,11 @@ namespace MPbinary
 			catch
 			{
 
+			}
+			finally
+			{
+				if (reader != null)
+					reader.Close();
 			}
 
 			try
@@ -366,6 +395,7 @@ namespace MPbinary
 			writer.WriteElementString("Trigger2Pin", trig2PinCombo.SelectedIndex.ToString());
 			writer.WriteEndElement();
 			writer.Flush();
+			writer.Close();
 		}
 
 		private void offsetChange(object sender, TextChangedEventArgs e)
