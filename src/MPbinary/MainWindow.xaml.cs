@@ -293,7 +293,7 @@ namespace MPbinary
 			}
 		}
 
-		private void OnActivated(object sender, EventArgs e)
+		private void OnInitialized(object sender, EventArgs e)
 		{
 			XmlReader reader = null;
 			try
