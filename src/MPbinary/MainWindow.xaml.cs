@@ -346,8 +346,8 @@ namespace MPbinary
 			try
 			{
 				string appRoot = "Software\\SEGGER\\J-Link";
-				Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.CurrentUser;
-				Microsoft.Win32.RegistryKey appSubKey = localMachine.OpenSubKey(appRoot);
+				Microsoft.Win32.RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser;
+				Microsoft.Win32.RegistryKey appSubKey = currentUser.OpenSubKey(appRoot);
 
 
 				if (appSubKey != null)
