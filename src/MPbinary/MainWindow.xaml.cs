@@ -73,7 +73,6 @@ namespace MPbinary
 			try
 			{
 				System.IO.FileStream fs = System.IO.File.Open(dlg.FileName, FileMode.Open);
-				System.IO.FileInfo fi = new System.IO.FileInfo(dlg.FileName);
 				char[] sig = new char[6] {'R','T','K','W','i','n'};
 				byte[] buf = new byte[0x40];
 				int csum = 0;
