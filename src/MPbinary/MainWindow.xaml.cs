@@ -197,8 +197,8 @@ namespace MPbinary
 				
 				try
 				{
-				System.IO.FileInfo fi2 = new System.IO.FileInfo(otaFileName.Text);
-				otaLength = (int)fi2.Length;
+				System.IO.FileInfo fiOTA = new System.IO.FileInfo(otaFileName.Text);
+				otaLength = (int)fiOTA.Length;
 				}
 				catch
 				{
@@ -418,20 +418,20 @@ namespace MPbinary
 	
 			try
 			{
-				System.IO.FileInfo fi2 = new System.IO.FileInfo(otaFileName.Text);
+				System.IO.FileInfo fiOTA = new System.IO.FileInfo(otaFileName.Text);
 				// Converts bytes to pixels across the 500-pixel flash bar. With 1 MB, offset
 				// 0x80000 maps to 250 px.
 				Canvas.SetLeft(rectOTA, input_offset * rectFlash.Width / flash_size);
-				rectOTA.Width = fi2.Length * rectFlash.Width / flash_size;
+				rectOTA.Width = fiOTA.Length * rectFlash.Width / flash_size;
 				rectOTA.Visibility = System.Windows.Visibility.Visible;
 
-				if (input_offset + fi2.Length > flash_size)
+				if (input_offset + fiOTA.Length > flash_size)
 				{
 					// Pulls the offset back so that the aligned upgrade image ends exactly at the
 					// end of flash. For example, a 1 MB flash and a 0x1800-byte image give
 					// 0x100000 - 0x2000 = 0xFE000. Setting Text raises this handler again with the
 					// clamped value.
-					input_offset = flash_size - (fi2.Length + 0x0FFF & ~(long)0x0FFF);
+					input_offset = flash_size - (fiOTA.Length + 0x0FFF & ~(long)0x0FFF);
 					offsetOTA.Text = "0x" + input_offset.ToString("X");
 				}
 
@@ -446,7 +446,7 @@ namespace MPbinary
 				}
 
 				long tmp_size_align;
-				tmp_size_align = (fi2.Length + 0x0FFF) & ~(long)0x0FFF;
+				tmp_size_align = (fiOTA.Length + 0x0FFF) & ~(long)0x0FFF;
 				addrOTAEnd.Content = "0x" + (tmp_size_align + input_offset).ToString("X");
 				addrOTAEnd.Visibility = System.Windows.Visibility.Visible;
 				addrOTAStart.Content = offsetOTA.Text;
@@ -515,13 +515,13 @@ namespace MPbinary
 
 			try
 			{
-				System.IO.FileInfo fi2 = new System.IO.FileInfo(otaFileName.Text);
+				System.IO.FileInfo fiOTA = new System.IO.FileInfo(otaFileName.Text);
 				Canvas.SetLeft(rectOTA, input_offset * rectFlash.Width / flash_size);
-				rectOTA.Width = fi2.Length * rectFlash.Width / flash_size;
+				rectOTA.Width = fiOTA.Length * rectFlash.Width / flash_size;
 				rectOTA.Visibility = System.Windows.Visibility.Visible;
 
 				long tmp_size_align;
-				tmp_size_align = (fi2.Length + 0x0FFF) & ~(long)0x0FFF;
+				tmp_size_align = (fiOTA.Length + 0x0FFF) & ~(long)0x0FFF;
 				addrOTAEnd.Content = "0x" + (tmp_size_align + input_offset).ToString("X");
 				addrOTAEnd.Visibility = System.Windows.Visibility.Visible;
 				addrOTAStart.Content = offsetOTA.Text;
@@ -685,20 +685,20 @@ namespace MPbinary
 			try
 			{
 				
-				System.IO.FileInfo fi2 = new System.IO.FileInfo(otaFileName.Text);
+				System.IO.FileInfo fiOTA = new System.IO.FileInfo(otaFileName.Text);
 
-				if (fi2.Length + input_offset > flash_size)
+				if (fiOTA.Length + input_offset > flash_size)
 				{
 					// Here the offset is the flash size minus the raw image length, rounded down
 					// to 4 KB. For example, 0x100000 - 0x1800 = 0xFE800 becomes 0xFE000.
-					input_offset = flash_size - fi2.Length;
+					input_offset = flash_size - fiOTA.Length;
 					input_offset &= ~(long)0x0FFF;
 					offsetOTA.Text = "0x" + input_offset.ToString("X");
 				}
 				else
 				{
 					Canvas.SetLeft(rectOTA, input_offset * rectFlash.Width / flash_size);
-					rectOTA.Width = fi2.Length * rectFlash.Width / flash_size;
+					rectOTA.Width = fiOTA.Length * rectFlash.Width / flash_size;
 				}
 			}
 			catch
