@@ -445,9 +445,9 @@ namespace MPbinary
 					offsetError.Visibility = System.Windows.Visibility.Hidden;
 				}
 
-				long tmp_size_align;
-				tmp_size_align = (fiOTA.Length + 0x0FFF) & ~(long)0x0FFF;
-				addrOTAEnd.Content = "0x" + (tmp_size_align + input_offset).ToString("X");
+				long ota_size_align;
+				ota_size_align = (fiOTA.Length + 0x0FFF) & ~(long)0x0FFF;
+				addrOTAEnd.Content = "0x" + (ota_size_align + input_offset).ToString("X");
 				addrOTAEnd.Visibility = System.Windows.Visibility.Visible;
 				addrOTAStart.Content = offsetOTA.Text;
 				addrOTAStart.Visibility = System.Windows.Visibility.Visible;
@@ -520,9 +520,9 @@ namespace MPbinary
 				rectOTA.Width = fiOTA.Length * rectFlash.Width / flash_size;
 				rectOTA.Visibility = System.Windows.Visibility.Visible;
 
-				long tmp_size_align;
-				tmp_size_align = (fiOTA.Length + 0x0FFF) & ~(long)0x0FFF;
-				addrOTAEnd.Content = "0x" + (tmp_size_align + input_offset).ToString("X");
+				long ota_size_align;
+				ota_size_align = (fiOTA.Length + 0x0FFF) & ~(long)0x0FFF;
+				addrOTAEnd.Content = "0x" + (ota_size_align + input_offset).ToString("X");
 				addrOTAEnd.Visibility = System.Windows.Visibility.Visible;
 				addrOTAStart.Content = offsetOTA.Text;
 				addrOTAStart.Visibility = System.Windows.Visibility.Visible;
