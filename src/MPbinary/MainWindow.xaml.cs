@@ -570,9 +570,9 @@ namespace MPbinary
 					x = rectFlash.Width - rectOTA.Width;
 				// Converts pixels back to bytes, then rounds up to 4 KB, so dragging always yields
 				// an aligned offset.
-				int newx = System.Convert.ToInt32(x*flash_size/rectFlash.Width);
-				newx = (newx + 0xFFF) & ~0xFFF;
-				offsetOTA.Text = "0x" + newx.ToString("X");
+				int new_offset = System.Convert.ToInt32(x*flash_size/rectFlash.Width);
+				new_offset = (new_offset + 0xFFF) & ~0xFFF;
+				offsetOTA.Text = "0x" + new_offset.ToString("X");
 			}
 		}
 
